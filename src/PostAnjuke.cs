@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Openlab.Utils.Html;
-using Openlab.Utils.Crawl;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Collections;

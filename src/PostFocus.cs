@@ -11,7 +11,6 @@ using System.Threading;
 using System.Web;
 using System.IO;
 using System.Net;
-using HousePost.Properties;
 
 namespace HouseClient
 {

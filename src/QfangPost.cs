@@ -7,10 +7,8 @@ using System.Text.RegularExpressions;
 using Openlab;
 
 using Openlab.Utils.Html;
-using Openlab.Web;
 using Openlab.Net;
 using Openlab.Utils;
-using Openlab.Utils.Thread;
 
 namespace HouseClient
 {

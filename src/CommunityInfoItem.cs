@@ -1,0 +1,7 @@
+namespace HouseClient
+{
+    public class CommunityInfoItem
+    {
+        public string CommunityId { get; set; }
+    }
+}

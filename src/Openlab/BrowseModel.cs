@@ -1,0 +1,12 @@
+using System;
+using System.Net;
+
+namespace Openlab.Net
+{
+    public class BrowseModel
+    {
+        public bool Redirect { get; set; }
+        public CookieContainer Cookies { get; set; }
+        public HttpWebResponse Response { get; set; }
+    }
+}

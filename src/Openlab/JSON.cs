@@ -1,0 +1,9 @@
+using System;
+
+namespace Openlab.Utils
+{
+    public class JSON
+    {
+        public object JsonDecode(string json) { throw new NotImplementedException(); }
+    }
+}

@@ -1,0 +1,8 @@
+namespace HouseClient
+{
+    public class SiteUser
+    {
+        public string UserName { get; set; }
+        public string Password { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace HouseClient
+{
+    public class WebSiteInfo
+    {
+        public string SiteName { get; set; }
+        public string SiteKeyName { get; set; }
+    }
+}
