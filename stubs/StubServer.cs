@@ -190,7 +190,7 @@ namespace SiteStub
             Url = request.Url;
             Host = request.Url.Host.ToLowerInvariant();
             Path = request.Url.AbsolutePath;
-            ParseUrlEncoded(request.Url.Query.TrimStart('?'), Query);
+            ParseUrlEncoded(RawQuery(request.RawUrl), Query);
             using (var ms = new MemoryStream())
             {
                 if (request.HasEntityBody)
@@ -298,6 +298,21 @@ namespace SiteStub
                 }
                 pos = next;
             }
+        }
+
+        // The query as sent: Mono's listener keeps raw non-ASCII bytes of the request line as Latin-1 characters
+        // (Request.Url re-encodes them wrongly), so they become %XX again before decoding.
+        private static string RawQuery(string rawUrl)
+        {
+            int q = rawUrl.IndexOf('?');
+            var sb = new StringBuilder();
+            foreach (char c in q < 0 ? string.Empty : rawUrl.Substring(q + 1))
+            {
+                if (c < 0x80) sb.Append(c);
+                else if (c <= 0xFF) sb.Append('%').Append(((int)c).ToString("X2"));
+                else sb.Append(Uri.EscapeDataString(c.ToString()));
+            }
+            return sb.ToString();
         }
 
         private static string HeadValue(string head, string key)

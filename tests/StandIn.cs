@@ -31,15 +31,19 @@ namespace HouseClient.Tests
         // A listing file from tests/data, its images made beside it.
         public static HouseData Listing(string name)
         {
-            string dir = Path.Combine(Path.GetDirectoryName(typeof(StandIn).Assembly.Location), "data");
-            foreach (string image in new[] { "indoor.png", "layout.png", "garden.png" })
+            // CodeBase, not Location: xunit runs a shadow copy of the assembly, without data/ beside it.
+            string dir = Path.Combine(Path.GetDirectoryName(new System.Uri(typeof(StandIn).Assembly.CodeBase).LocalPath), "data");
+            lock (sync)
             {
-                string path = Path.Combine(dir, image);
-                if (File.Exists(path)) continue;
-                using (var bitmap = new Bitmap(8, 6))
+                foreach (string image in new[] { "indoor.png", "layout.png", "garden.png" })
                 {
-                    bitmap.SetPixel(image.Length % 8, 1, Color.Red);
-                    bitmap.Save(path, ImageFormat.Png);
+                    string path = Path.Combine(dir, image);
+                    if (File.Exists(path)) continue;
+                    using (var bitmap = new Bitmap(8, 6))
+                    {
+                        bitmap.SetPixel(image.Length % 8, 1, Color.Red);
+                        bitmap.Save(path, ImageFormat.Png);
+                    }
                 }
             }
             return HouseData.Load(Path.Combine(dir, name));
