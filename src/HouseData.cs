@@ -219,12 +219,13 @@ namespace HouseClient
             }
         }
 
+        // The listing marks no default (cover) image of its own: the site makes the first upload the default.
         [XmlIgnore]
         public List<HouseImage> AllImagesWithoutDefault
         {
             get
             {
-                return AllImages.FindAll(i => i.ImageType != HouseImageEnum.Default);
+                return AllImages;
             }
         }
     }

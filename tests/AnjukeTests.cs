@@ -124,7 +124,7 @@ namespace HouseClient.Tests
             Assert.Equal(new[] { "7", "71" }, new[] { building.District, building.Block });
             Assert.Equal(new[] { "office_sale", building.Id, "3000", "500" }, new[] { held.Kind, held.PlaceId, held.Price, held.Area });
             Assert.Equal(new[] { "3", "80", "60000" }, new[] { "office_floor_zone", "office_efficiency", "office_unit_price" }.Select(n => held[n]));
-            Assert.Equal(new[] { "room", "comm" }, held.Images.Select(i => i.Split(':')[0]));
+            Assert.Equal(new[] { "room", "model", "comm" }, held.Images.Select(i => i.Split(':')[0]));
         }
     }
 
