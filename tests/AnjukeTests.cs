@@ -16,15 +16,7 @@ namespace HouseClient.Tests
                 site.IsCheckMobileNo = true;
                 site.MobileNo = "13900000000";
             }
-            bool success = false;
-            string said = null;
-            site.Login((ok, msg) =>
-            {
-                success = ok;
-                said = msg;
-            });
-            message = said;
-            return success ? site : null;
+            return StandIn.Login(site, out message);
         }
 
         internal static HousePostStatus Post(string listing, System.Action<HouseData> change = null)

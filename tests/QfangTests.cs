@@ -12,15 +12,7 @@ namespace HouseClient.Tests
         {
             StandIn.Start();
             HousePostBase site = Program.CreateSite("qfang", cityId, user, password);
-            bool success = false;
-            string said = null;
-            site.Login((ok, msg) =>
-            {
-                success = ok;
-                said = msg;
-            });
-            message = said;
-            return success ? site : null;
+            return StandIn.Login(site, out message);
         }
 
         internal static HousePostBase LoggedIn(string cityId, string user, string password)

@@ -28,6 +28,20 @@ namespace HouseClient.Tests
             }
         }
 
+        // Logs the site in; the site when it succeeded, else null with the site's message.
+        public static HousePostBase Login(HousePostBase site, out string message)
+        {
+            bool success = false;
+            string said = null;
+            site.Login((ok, msg) =>
+            {
+                success = ok;
+                said = msg;
+            });
+            message = said;
+            return success ? site : null;
+        }
+
         // A listing file from tests/data, its images made beside it.
         public static HouseData Listing(string name)
         {
