@@ -404,7 +404,7 @@ namespace HouseClient
                                     curPage.SetSelectByValue(selects[1], CurrentHouseData.HouseType.OfficeCount.ToString(), 1);
                                     if (selects.Count > 2)
                                     {
-                                        curPage.SetSelectByValue(selects[2], CurrentHouseData.HouseType.OfficeCount.ToString(), 1);
+                                        curPage.SetSelectByValue(selects[2], CurrentHouseData.HouseType.ToiletCount.ToString(), 1);
                                         if (selects.Count > 3)
                                         {
                                             curPage.SetSelectByValue(selects[3],  CurrentHouseData.HouseOri, 1);
@@ -515,7 +515,7 @@ namespace HouseClient
             textarea.FieldValue = CurrentHouseData.Content;
             curPage.SetValue("isUploadImage", "1");
 
-            string url = CurrentHouseData.DataType == HouseDataType.Rent ? postSellUrl : postRentUrl;
+            string url = CurrentHouseData.DataType == HouseDataType.Rent ? postRentUrl : postSellUrl;
             string html = null;
             string action = curPage.Form.GetAttributeString("action", string.Empty);
             if (!string.IsNullOrEmpty(action))
@@ -653,7 +653,7 @@ namespace HouseClient
             else
             {
                 curPage.SetValue("strImage", string.Empty);
-                string url = CurrentHouseData.DataType == HouseDataType.Rent ? postSellUrl : postRentUrl;
+                string url = CurrentHouseData.DataType == HouseDataType.Rent ? postRentUrl : postSellUrl;
                 string html = null;
                 string action = curPage.Form.GetAttributeString("action", string.Empty);
                 if (!string.IsNullOrEmpty(action))

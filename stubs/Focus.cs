@@ -1,6 +1,6 @@
 // Stand-in for Focus (焦点房产网): the broker back office vip.esf.focus.cn (gb2312: login with captcha, broker
 // data, sale and rent forms with their community lookups, pictures, results, deletes) and the picture upload
-// host v2.imgup.focus.cn, as src/PostFocus.cs uses them (../shared/sites/focus.md, span.item-drop layout).
+// host v2.imgup.focus.cn, as src/PostFocus.cs uses them (span.item-drop layout).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
