@@ -1032,7 +1032,7 @@ namespace HouseClient
                     }
                 }
             }
-            if (string.IsNullOrEmpty(err))
+            if (string.IsNullOrEmpty(err) && doc.GetElementsByTagName("title").Count > 0)
             {
                 err = doc.GetElementsByTagName("title")[0].Text.Trim();
             }
@@ -1201,7 +1201,7 @@ namespace HouseClient
             message = null;
             string memberCityId = housePage.GetFieldByName("memberCityID").FieldValue;
             string path = CurrentHouseData.SubType == HouseDataSubType.Office ? "/jinpu/ajax/building/get_publish_buildings" : "/jinpu/ajax/property/get_property";
-            string url = GetContextUrl(base.CurUrl, path + "?name=" + CurrentHouseData.AreaName + "&cityid=" + memberCityId + "&time=" + _ran.Next());
+            string url = GetContextUrl(base.CurUrl, path + "?name=" + HttpUtility.UrlEncode(CurrentHouseData.AreaName, Encoding.UTF8) + "&cityid=" + memberCityId + "&time=" + _ran.Next());
 
             string body = null;
             string arg = null;
@@ -1235,8 +1235,9 @@ namespace HouseClient
                             }
                         }
 
-                        // This pass runs even after an exact match, so a collected name containing
-                        // AreaName can replace it.
+                        // This pass runs only when no exact match was found, so a collected name
+                        // containing AreaName cannot replace it.
+                        if (!found)
                         foreach (KeyValuePair<string, CommunityInfoItem> kv in items)
                         {
                             if (CrawlHelper.ContainsString(kv.Key, CurrentHouseData.AreaName))
@@ -1531,12 +1532,12 @@ namespace HouseClient
 
             if (!string.IsNullOrEmpty(body))
             {
-                // && binds tighter than ||, so the "not published" exclusion applies only to the
-                // promotion-page text.
-                if (body.Contains("成功发布") || body.Contains("发布成功")
+                // The "not published" page also holds the success phrase, so its text excludes
+                // every success case.
+                if ((body.Contains("成功发布") || body.Contains("发布成功")
                     || body.Contains("保存房源成功")
                     || body.Contains("设置推广")
-                    || body.Contains("您要推广的房源是") && !body.Contains("没有发布成功")
+                    || body.Contains("您要推广的房源是")) && !body.Contains("没有发布成功")
                     )
                 {
                     curDoc = HtmlDocument.Create(body);
@@ -1677,8 +1678,9 @@ namespace HouseClient
                             {
                                 doc = HtmlDocument.Create(body);
                                 HtmlElement div = doc.GetElementById("no-promotion");
-                                // GetElementById may return null when the page has no no-promotion
-                                // block.
+                                // GetElementById returns null when the page has no no-promotion
+                                // block; the listing then stops with what was found.
+                                if (div != null)
                                 foreach (HtmlElement d in div.GetElementsByTagName("div"))
                                 {
                                     if (d.CssClass == "house-infos")
@@ -1900,10 +1902,9 @@ namespace HouseClient
                         }
                         foreach (string[] arr in communities)
                         {
-                            // arr.Length is tested after arr[0] is read. An onclick with no quoted
-                            // arguments therefore fails on the index before the length guard is
-                            // reached.
-                            if (arr[0].ToLower() == curAreaName && arr.Length > 3)
+                            // arr.Length is tested before arr[0] is read, so an onclick with no
+                            // quoted arguments is skipped. Both names are compared lowercased.
+                            if (arr.Length > 3 && arr[0].ToLower() == curAreaName.ToLower())
                             {
                                 strCommunityId = arr[1];
                             }
@@ -1915,7 +1916,7 @@ namespace HouseClient
                                 // The fallback is a case-insensitive substring match. The first
                                 // hit wins and also replaces curAreaName, so the form is filled
                                 // with the site's own spelling.
-                                if (arr[0].IndexOf(curAreaName, StringComparison.InvariantCultureIgnoreCase) > -1)
+                                if (arr.Length > 3 && arr[0].IndexOf(curAreaName, StringComparison.InvariantCultureIgnoreCase) > -1)
                                 {
                                     curAreaName = arr[0];// 更新小区的名称
                                     strCommunityId = arr[1];

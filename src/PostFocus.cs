@@ -540,7 +540,11 @@ namespace HouseClient
                             url = GetContextUrl(url, retUrl);
                             html = base.PostHelper.DownloadString(url, this.CurUrl);
                             CrawlHelper.TrySubString(html, "alert(\"", "\"", ref retUrl);
-                            if (!html.StartsWith("<script"))//有可能重复了
+                            if (html == null)
+                            {
+                                this.DoNext();
+                            }
+                            else if (!html.StartsWith("<script"))//有可能重复了
                             {
                                 curPage= HousePostWebPage.Create(html);
                                 var fir = CurrentHouseData.AllImages;
@@ -922,7 +926,7 @@ namespace HouseClient
                     {
                         base.PostHelper.HtmEncoding = codeType;
                     }
-                    if (html.Contains("y_"))//成功
+                    if (html != null && html.Contains("y_"))//成功
                     {
                         var areaId = html.Substring(2).Trim();
                         districtId = null;

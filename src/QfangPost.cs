@@ -129,8 +129,8 @@ namespace HouseClient
                         cityNames["chongqing"] = "重庆";
                         cityNames["wuhan"] = "武汉";
                         cityNames["zhengzhou"] = "郑州";
-                        // The lookup throws KeyNotFoundException for a subdomain not listed here.
-                        string cnName = cityNames[cityShortName];
+                        // A subdomain not listed here is shown as it is.
+                        string cnName = cityNames.ContainsKey(cityShortName) ? cityNames[cityShortName] : cityShortName;
                         LoginCallback(false, string.Format("您的Q房网注册城市是[{0}]，单多多城市为[{1}]", cnName, HouseGlobal.CurrentUser.City));
                         return;
                     }
@@ -314,7 +314,7 @@ namespace HouseClient
 
         /// <summary>
         /// GetAreaInfo keeps the id of the first estate returned by the garden search. mAreaId
-        /// stays null when the reply is empty or not JSON.
+        /// stays null when the reply is empty, not JSON or holds no data array.
         /// </summary>
         private void GetAreaInfo()
         {
@@ -332,6 +332,7 @@ namespace HouseClient
                 if (hash != null)
                 {
                     System.Collections.ArrayList al = hash["data"] as System.Collections.ArrayList;
+                    if (al != null)
                     foreach (var item in al)
                     {
                         System.Collections.Hashtable jhash = item as System.Collections.Hashtable;
@@ -402,7 +403,7 @@ namespace HouseClient
             {
                 if (payMent.DepositNum== 0)
                 {
-                    return "无押付半年";
+                    return "无押半年付";
                 }
                 lastPay = "半年";
             }

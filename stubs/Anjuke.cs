@@ -1,7 +1,8 @@
 // Stand-in for Anjuke (安居客) as src/PostAnjuke.cs uses it: {city}.anjuke.com, my.anjuke.com (login, broker pages,
 // residential sale publish with the community list and add-community pages, the rent publish page with its
-// autocomplete and block lists, the jinpu office and shop pages, management pages and delete) and the upload
-// hosts upd1.ajkimg.com and upd1.anjuke.com. State lives in memory; seed data under "anjuke" in seed.json.
+// autocomplete and block lists, per-account publish limits with the preview of a stored listing, the jinpu
+// office and shop pages, management pages and delete) and the upload hosts upd1.ajkimg.com and upd1.anjuke.com.
+// State lives in memory; seed data under "anjuke" in seed.json.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -183,6 +184,7 @@ namespace SiteStub
                     return Batch(req, session);
             }
             if (path.StartsWith("/user/broker/commlist/")) return CommunityList(path);
+            if (path.StartsWith("/user/broker/property/preview/")) return Preview(path.Substring(30), session);
             if (path.StartsWith("/ajax/privatetag/")) return Tag(path);
             if ((m = Regex.Match(path, @"^/jinpu/(office|shop)v3/(sale|rent)$")).Success)
             {
@@ -289,6 +291,7 @@ namespace SiteStub
             drafts.Remove(req["draft_id"]);
             var step1 = draft.Value;
             AnjukeListing listing = NewListing(session.User, "sale", "view");
+            bool stored = !CanPublish(session.User, listing);
             listing.Fields.AddRange(step1);
             listing.Fields.AddRange(req.Form);
             string commId = string.IsNullOrEmpty(Get(step1, "commid")) ? Get(step1, "hidCommunityID") : Get(step1, "commid");
@@ -309,7 +312,20 @@ namespace SiteStub
             {
                 if (tags.ContainsKey(tag)) listing.Tags.Add(tags[tag][1]);
             }
+            if (stored)
+            {
+                return Page("保存成功", "<h2>保存成功</h2><p>发布次数不足，房源已存入房源库，可通过<a href=\"/user/broker/property/preview/"
+                    + listing.Id + "\">此链接</a>预览</p>");
+            }
             return Page("发布成功", "<h2>发布成功</h2><a href=\"" + listing.Url + "\">查看房源</a>");
+        }
+
+        // A listing kept from publishing shows as a plain page, with no links to it.
+        private static StubResponse Preview(string id, Session session)
+        {
+            AnjukeListing listing = Find(id);
+            if (listing == null || listing.User != session.User) return Page("房源预览", "<p>房源不存在</p>");
+            return Page("房源预览", "<h2>" + HttpUtility.HtmlEncode(listing.Title) + "</h2><p>" + listing.Price + "万元 " + listing.Area + "平米</p>");
         }
 
         private static StubResponse CommunityList(string path)
@@ -453,6 +469,7 @@ var commSuggest = {serviceUrl:""http://my.anjuke.com/zufang/ajax/autocommlist/""
             else if (string.IsNullOrEmpty(req["title"])) error = "请填写房源标题";
             if (error != null) return Page("发布出租", "<h2>房源信息有误</h2><p>" + error + "</p>");
             AnjukeListing listing = NewListing(session.User, "rent", "rent");
+            bool stored = !CanPublish(session.User, listing);
             listing.Fields.AddRange(req.Form);
             listing.PlaceId = comm == null ? string.Empty : comm.Id;
             listing.PlaceName = req["commname"];
@@ -467,6 +484,7 @@ var commSuggest = {serviceUrl:""http://my.anjuke.com/zufang/ajax/autocommlist/""
                 int type;
                 if (id != null && int.TryParse(parts[1], out type) && type > 0 && type < 4) listing.Images.Add(kinds[type] + ":" + id);
             }
+            if (stored) return Page("发布出租", "<h2>您的房源没有发布成功</h2><p>发布次数不足，您的房源已经被保存至草稿箱中</p>");
             return Page("发布成功", "<h2>发布成功</h2><a href=\"" + listing.Url + "\">查看房源</a>");
         }
 
@@ -557,9 +575,10 @@ var commSuggest = {serviceUrl:""http://my.anjuke.com/zufang/ajax/autocommlist/""
             return Page("发布失败", "<div class=\"error_text\">" + message + "</div>");
         }
 
+        // Buildings and properties come in the order they were added.
         private static StubResponse Lookup(List<AnjukePlace> list, string name)
         {
-            return Json(new { status = "ok", data = Match(list, name).Select(p => new { id = p.Id, name = p.Name }) });
+            return Json(new { status = "ok", data = Match(list, name).OrderBy(p => int.Parse(p.Id)).Select(p => new { id = p.Id, name = p.Name }) });
         }
 
         private static StubResponse AddProperty(StubRequest req)
@@ -669,6 +688,15 @@ var commSuggest = {serviceUrl:""http://my.anjuke.com/zufang/ajax/autocommlist/""
             var listing = new AnjukeListing { Id = id, Kind = kind, User = user, Url = "http://" + data["city"] + ".anjuke.com/prop/" + urlKind + "/" + id };
             Listings[id] = listing;
             return listing;
+        }
+
+        // An account with a publishLimit holds at most that many listings out of draft; a new one past it stays a draft.
+        private static bool CanPublish(string user, AnjukeListing listing)
+        {
+            JToken limit = Account(user)["publishLimit"];
+            if (limit == null || Listings.Values.Count(l => l.User == user && l.Status != "draft") <= (int)limit) return true;
+            listing.Status = "draft";
+            return false;
         }
 
         private static JObject Account(string user)

@@ -175,6 +175,7 @@ function brokerLogin(){ var url=ctx+""/user/login/submit""; $.post(url, $('#logi
             if (p == "/trust/getGarden")
             {
                 string search = req["search"] ?? string.Empty;
+                if (search.Trim().Length == 0) return Json(new { ret = 1, msg = "请输入楼盘名称" });
                 var found = Estates().Where(e => (string)e["name"] == search).ToList();
                 if (found.Count == 0 && search.Length > 0) found = Estates().Where(e => ((string)e["name"]).Contains(search)).ToList();
                 return Json(new { ret = 0, data = found.Select(e => new { id = (string)e["id"], name = (string)e["name"] }) });
@@ -411,7 +412,7 @@ function brokerLogin(){ var url=ctx+""/user/login/submit""; $.post(url, $('#logi
             }
             sb.Append(sale ? Dd("售价:", Text("price") + "万元") : Dd("租金:", Text("price") + "元/月"));
             if (!sale && home) sb.Append(Dd("租赁方式:", Radios("zlfs", "整租,合租")));
-            if (!sale) sb.Append(Dd("支付方式:", Radios("zffs", "押一付一,押一付二,押一付三,押二付一,押二付三,押一付半年,押一付年,无押付半年,无押年付")));
+            if (!sale) sb.Append(Dd("支付方式:", Radios("zffs", "押一付一,押一付二,押一付三,押二付一,押二付三,押一付半年,押一付年,无押半年付,无押季度付,无押年付")));
             if (!home) sb.Append(Dd("可分割:", Radios("kfg", "是,否")));
             sb.Append(Dd("建筑面积:", Text("jzmj") + "平方米"));
             if (sale && home) sb.Append(Dd("建筑年代:", Text("jznd")));

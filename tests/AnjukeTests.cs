@@ -7,10 +7,10 @@ namespace HouseClient.Tests
     // Anjuke: login and check; each publish job (10 s sleep each) in its own class so they run side by side.
     public class AnjukeTests
     {
-        internal static HousePostBase Login(string password, out string message, bool checkMobile = false)
+        internal static HousePostBase Login(string password, out string message, bool checkMobile = false, string user = "ajkbroker")
         {
             StandIn.Start();
-            HousePostBase site = Program.CreateSite("anjuke", "sh", "ajkbroker", password);
+            HousePostBase site = Program.CreateSite("anjuke", "sh", user, password);
             if (checkMobile)
             {
                 site.IsCheckMobileNo = true;
@@ -19,10 +19,10 @@ namespace HouseClient.Tests
             return StandIn.Login(site, out message);
         }
 
-        internal static HousePostStatus Post(string listing, System.Action<HouseData> change = null)
+        internal static HousePostStatus Post(string listing, System.Action<HouseData> change = null, string user = "ajkbroker")
         {
             string message;
-            HousePostBase site = Login("ajkpass", out message);
+            HousePostBase site = Login("ajkpass", out message, false, user);
             Assert.True(site != null, message);
             HouseData data = StandIn.Listing(listing);
             if (change != null) change(data);
@@ -73,6 +73,15 @@ namespace HouseClient.Tests
             Assert.Equal(new[] { "陆家嘴", "滨江", "地铁2号线" }, held.Tags);
             Assert.Equal(new[] { "room", "model", "comm" }, held.Images.Select(i => i.Split(':')[0]));
         }
+
+        // ajknew has no publishes left: the site stores the sale in the library, with a preview that links nowhere.
+        [Fact]
+        public void Sale_NoPublishesLeft_IsStoredWithoutId()
+        {
+            HousePostStatus status = AnjukeTests.Post("anjuke-sale.xml", null, "ajknew");
+            Assert.True(status.Success, status.Message);
+            Assert.Null(status.RefId);
+        }
     }
 
     public class AnjukeNewCommunityTests
@@ -103,6 +112,14 @@ namespace HouseClient.Tests
             Assert.Equal(new[] { "1", "2", "1", "1", "8", "81" }, new[] { "renttype", "room", "hall", "toilet", "areaid", "blockid" }.Select(n => held[n]));
             Assert.Equal(new[] { "1", "4", "7" }, held.Fields.Where(f => f.Key == "configs[]").Select(f => f.Value));
             Assert.Equal(new[] { "room", "model" }, held.Images.Select(i => i.Split(':')[0]));
+        }
+
+        [Fact]
+        public void Rent_NoPublishesLeft_FailsAsKeptInDrafts()
+        {
+            HousePostStatus status = AnjukeTests.Post("anjuke-rent.xml", null, "ajknew");
+            Assert.False(status.Success);
+            Assert.Equal(" 发布次数不足，您的房源已经被保存至草稿箱中", status.Message);
         }
     }
 

@@ -46,6 +46,8 @@ namespace HouseClient.Tests
             Assert.Equal("用户名或密码错误", message);
             Assert.Null(Login("shanghai", "qfperson", "qfpass", out message));
             Assert.Equal("您是个人用户，请注册经纪人账号", message);
+            Assert.Null(Login("shanghai", "xmbroker", "xmpass", out message));
+            Assert.StartsWith("您的Q房网注册城市是[xiamen]，", message);
         }
 
         [Fact]
@@ -81,15 +83,19 @@ namespace HouseClient.Tests
         }
 
         [Fact]
-        public void Post_UnknownEstate_GivesAreaError()
+        public void Post_UnknownOrNoEstate_GivesAreaError()
         {
             HousePostBase site = LoggedIn("shanghai", "qfbroker", "qfpass");
-            HouseData data = StandIn.Listing("qfang-sale.xml");
-            data.AreaName = "无此小区";
-            HousePostStatus result = null;
-            site.Post(data, status => result = status);
-            Assert.False(result.Success);
-            Assert.Equal(StringResource.AreaError, result.Message);
+            // No estate name: the garden search answers an error object without a data array.
+            foreach (string name in new[] { "无此小区", string.Empty })
+            {
+                HouseData data = StandIn.Listing("qfang-sale.xml");
+                data.AreaName = name;
+                HousePostStatus result = null;
+                site.Post(data, status => result = status);
+                Assert.False(result.Success);
+                Assert.Equal(StringResource.AreaError, result.Message);
+            }
         }
 
         [Fact]
@@ -168,6 +174,12 @@ namespace HouseClient.Tests
                     Assert.Equal(new[] { "H", "S" }, held.Pictures.Select(p => p.Split(' ')[0]));
                 }
             }
+            HouseData halfYearly = StandIn.Listing("qfang-office.xml");
+            halfYearly.RentData.Payment = new HousePayment { PayNum = 6, DepositNum = 0 };
+            HousePostStatus status = null;
+            site.Post(halfYearly, s => status = s);
+            Assert.True(status.Success, status.Message);
+            Assert.Equal("无押半年付", QfangSite.House(status.RefId).Field("zffs"));
         }
     }
 }
