@@ -291,7 +291,7 @@ namespace SiteStub
             drafts.Remove(req["draft_id"]);
             var step1 = draft.Value;
             AnjukeListing listing = NewListing(session.User, "sale", "view");
-            bool stored = !CanPublish(session.User, listing);
+            bool stored = KeepAsDraft(listing);
             listing.Fields.AddRange(step1);
             listing.Fields.AddRange(req.Form);
             string commId = string.IsNullOrEmpty(Get(step1, "commid")) ? Get(step1, "hidCommunityID") : Get(step1, "commid");
@@ -469,7 +469,7 @@ var commSuggest = {serviceUrl:""http://my.anjuke.com/zufang/ajax/autocommlist/""
             else if (string.IsNullOrEmpty(req["title"])) error = "请填写房源标题";
             if (error != null) return Page("发布出租", "<h2>房源信息有误</h2><p>" + error + "</p>");
             AnjukeListing listing = NewListing(session.User, "rent", "rent");
-            bool stored = !CanPublish(session.User, listing);
+            bool stored = KeepAsDraft(listing);
             listing.Fields.AddRange(req.Form);
             listing.PlaceId = comm == null ? string.Empty : comm.Id;
             listing.PlaceName = req["commname"];
@@ -690,13 +690,14 @@ var commSuggest = {serviceUrl:""http://my.anjuke.com/zufang/ajax/autocommlist/""
             return listing;
         }
 
-        // An account with a publishLimit holds at most that many listings out of draft; a new one past it stays a draft.
-        private static bool CanPublish(string user, AnjukeListing listing)
+        // An account with a publishLimit holds at most that many listings out of draft: a new listing past it
+        // (already counted among them) is kept as a draft, and true is returned.
+        private static bool KeepAsDraft(AnjukeListing listing)
         {
-            JToken limit = Account(user)["publishLimit"];
-            if (limit == null || Listings.Values.Count(l => l.User == user && l.Status != "draft") <= (int)limit) return true;
+            JToken limit = Account(listing.User)["publishLimit"];
+            if (limit == null || Listings.Values.Count(l => l.User == listing.User && l.Status != "draft") <= (int)limit) return false;
             listing.Status = "draft";
-            return false;
+            return true;
         }
 
         private static JObject Account(string user)
