@@ -277,7 +277,7 @@ namespace HouseClient
         // 押一付三 for a deposit of 1 month and 3 months paid at a time.
         public string ToUpperString()
         {
-            return "押" + CrawlHelper.CovertIntToToUpper(DepositNum) + "付" + CrawlHelper.CovertIntToToUpper(PayNum);
+            return "押" + CrawlHelper.ConvertIntToUpper(DepositNum) + "付" + CrawlHelper.ConvertIntToUpper(PayNum);
         }
     }
 

@@ -125,7 +125,7 @@ namespace HouseClient
         }
 
         // setCookieHeader is the comma-joined Set-Cookie header; a cookie without a Domain gets host.
-        public List<Cookie> GetCookiesFromReponseHead(string setCookieHeader, string host)
+        public List<Cookie> GetCookiesFromResponseHead(string setCookieHeader, string host)
         {
             List<Cookie> cookies = new List<Cookie>();
             if (string.IsNullOrEmpty(setCookieHeader))

@@ -331,7 +331,7 @@ namespace HouseClient
         protected static void GetLoginCookie(string domain, HousePostData PostHelper)
         {
             Cookie ckFind;
-            foreach (Cookie c in PostHelper.GetCookiesFromReponseHead(PostHelper.BrowseModel.Response.Headers["Set-Cookie"], PostHelper.BrowseModel.Response.ResponseUri.Host))
+            foreach (Cookie c in PostHelper.GetCookiesFromResponseHead(PostHelper.BrowseModel.Response.Headers["Set-Cookie"], PostHelper.BrowseModel.Response.ResponseUri.Host))
             {
                 if (string.IsNullOrEmpty(c.Domain) || c.Domain.Contains(domain))
                 {
@@ -1760,8 +1760,8 @@ namespace HouseClient
             string url = "http://" + uploadUrl + "/upload-anjuke";
 
             Dictionary<string, string> headers = new Dictionary<string, string>();
-            string ferver = "http://pages.anjukestatic.com/swf/uploadify-2.1.0/uploadify-allowdomainguowei4.swf";
-            string data = base.UploadImage(img, lstValues, headers, url, ferver, "file", "application/octet-stream");
+            string referer = "http://pages.anjukestatic.com/swf/uploadify-2.1.0/uploadify-allowdomainguowei4.swf";
+            string data = base.UploadImage(img, lstValues, headers, url, referer, "file", "application/octet-stream");
 
             if (!string.IsNullOrEmpty(data))
             {

@@ -74,21 +74,21 @@ namespace HouseClient
                     curHtml = html;
                     if (dictDistrict.Count == 0)
                     {
-                        string distrit = null;
+                        string district = null;
                         string area = null;
 
-                        CrawlHelper.TrySubString(curHtml, "var district =", ";", ref distrit);
+                        CrawlHelper.TrySubString(curHtml, "var district =", ";", ref district);
                         CrawlHelper.TrySubString(curHtml, "var hot_area =", ";", ref area);
 
-                        var ht1= base.JSON.JsonDecode(distrit) as Hashtable;
-                        var ht2 = base.JSON.JsonDecode(area) as Hashtable;
+                        var districts = base.JSON.JsonDecode(district) as Hashtable;
+                        var hotAreas = base.JSON.JsonDecode(area) as Hashtable;
 
-                        foreach (var k in ht1.Keys)
+                        foreach (var k in districts.Keys)
                         {
                             string key=k.ToString();
-                            dictDistrict[key] = ht1[key].ToString();
+                            dictDistrict[key] = districts[key].ToString();
                         }
-                        foreach (System.Collections.DictionaryEntry k in ht2)
+                        foreach (System.Collections.DictionaryEntry k in hotAreas)
                         {
                             string key = k.Key.ToString();
                             dictArea[key] = new Dictionary<string, string>();
@@ -180,9 +180,9 @@ namespace HouseClient
                     curPage.SetValue("ent_accname", CurrentSiteUser.UserName);
                     curPage.SetValue("passwd", CurrentSiteUser.Password);
 
-                    var fied = curPage.GetFieldByName("yanzheng");
+                    var field = curPage.GetFieldByName("yanzheng");
 
-                    if (fied != null)
+                    if (field != null)
                     {
                         UserInputImageCode(new InputImageCodeArgs(this, this.ReGetImageCode(), "请输入登录验证码"));
                     }

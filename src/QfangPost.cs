@@ -24,7 +24,7 @@ namespace HouseClient
         {
             public string DistrictId;
             public string CommonId;
-            public string PinYing;
+            public string PinYin;
             public string Name;
             public string Id;
         }
@@ -306,7 +306,7 @@ namespace HouseClient
                 CrawlHelper.TrySubString(body, "estateId\\\":\\\"", "\\\"", ref areaInfo.Id);
                 CrawlHelper.TrySubString(body, "districtId\\\":\\\"", "\\\"", ref areaInfo.DistrictId);
                 CrawlHelper.TrySubString(body, "areaId\\\":\\\"", "\\\"", ref areaInfo.CommonId);
-                CrawlHelper.TrySubString(body, "pinyin\\\":\\\"", "\\\"", ref areaInfo.PinYing);
+                CrawlHelper.TrySubString(body, "pinyin\\\":\\\"", "\\\"", ref areaInfo.PinYin);
             }
         }
 
@@ -387,13 +387,13 @@ namespace HouseClient
         //季度付（押1付季度）
         //押一付半年（押1付半年）
         //押一付年（押1付年）
-        public string ToPayMentString(HousePayment payMent)
+        public string ToPaymentString(HousePayment payment)
         {
             string lastPay = null;
-            int num = payMent.PayNum;
+            int num = payment.PayNum;
             if (num >= 12)
             {
-                if (payMent.DepositNum== 0)
+                if (payment.DepositNum== 0)
                 {
                     return "无押年付";
                 }
@@ -401,7 +401,7 @@ namespace HouseClient
             }
             else if (num >= 6)
             {
-                if (payMent.DepositNum== 0)
+                if (payment.DepositNum== 0)
                 {
                     return "无押半年付";
                 }
@@ -409,10 +409,10 @@ namespace HouseClient
             }
             else
             {
-                lastPay = CrawlHelper.CovertIntToToUpper(num);
+                lastPay = CrawlHelper.ConvertIntToUpper(num);
             }
 
-            return "押" + CrawlHelper.CovertIntToToUpper(payMent.DepositNum) + "付" + lastPay;
+            return "押" + CrawlHelper.ConvertIntToUpper(payment.DepositNum) + "付" + lastPay;
         }
 
         private void PostTodgo()
@@ -515,7 +515,7 @@ namespace HouseClient
                     {
                         List<HtmlElement> inputNodes = tr.GetElementsByTagName("input");
 
-                        this.curPage.SelectRadioByNextText(inputNodes[0], this.ToPayMentString(CurrentHouseData.RentData.Payment), 0);
+                        this.curPage.SelectRadioByNextText(inputNodes[0], this.ToPaymentString(CurrentHouseData.RentData.Payment), 0);
                     }
                     else if (trText.Contains("房屋结构:"))
                     {
@@ -910,9 +910,9 @@ namespace HouseClient
                     curPage.SetValue("librarySource", "undefined");
                     curPage.SetValue("sellingPoints", sellingPoints);
                     
-                    string saveUlr = "/broker/roomcomment/insert";
-                    saveUlr = GetContextUrl(this.CurUrl, saveUlr);
-                    this.PostHelper.PostForm(saveUlr, this.CurUrl, this.curPage, null, ref body);
+                    string saveUrl = "/broker/roomcomment/insert";
+                    saveUrl = GetContextUrl(this.CurUrl, saveUrl);
+                    this.PostHelper.PostForm(saveUrl, this.CurUrl, this.curPage, null, ref body);
 
                     // Success is accepted with ret as either a quoted string or a bare number.
                     if (body.Contains("\"ret\":\"0\"")
@@ -1025,8 +1025,8 @@ namespace HouseClient
                             curPage.SetValue("status", "ENABLED");
 
                             string urlParam = base.CurrentHouseData.DataType == HouseDataType.Sell ? "sale" : "rent";
-                            saveUlr = GetContextUrl(this.CurUrl, "/broker/roomcomment/save/" + refId);
-                            this.PostHelper.PostForm(saveUlr, this.CurUrl, this.curPage, null, ref body);
+                            saveUrl = GetContextUrl(this.CurUrl, "/broker/roomcomment/save/" + refId);
+                            this.PostHelper.PostForm(saveUrl, this.CurUrl, this.curPage, null, ref body);
 
                             if (body.Contains("\"ret\":\"0\"")
                                 || body.Contains("\"ret\":0"))

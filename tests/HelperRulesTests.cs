@@ -88,7 +88,7 @@ namespace HouseClient.Tests
             Assert.Empty(HouseHelper.Instance.ParseJsParam("go()", '\''));
             Assert.Equal(new[] { "美丽花园", "1001" }, HouseHelper.Instance.ParseJsParam("sel('美丽花园','1001')", '\''));
             Assert.Equal("美丽花园", CrawlHelper.ConvertUnionToGB2312("\\u7f8e\\u4e3d花园"));
-            Assert.Equal("一", CrawlHelper.CovertIntToToUpper(1));
+            Assert.Equal("一", CrawlHelper.ConvertIntToUpper(1));
 
             string result = "keep";
             Assert.False(CrawlHelper.TrySubString("<h1>x", "<h1>", "</h1>", ref result));

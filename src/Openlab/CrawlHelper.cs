@@ -73,7 +73,7 @@ namespace Openlab.Utils
         }
 
         // 0 to 99 as Chinese numerals (1 一, 10 十, 12 十二, 20 二十); other numbers as digits.
-        public static string CovertIntToToUpper(int num)
+        public static string ConvertIntToUpper(int num)
         {
             if (num < 0 || num > 99)
             {
