@@ -1685,8 +1685,8 @@ namespace HouseClient
                                 {
                                     if (d.CssClass == "house-infos")
                                     {
-                                        string o = d.GetAttributeString("onclick", string.Empty);
-                                        if (CrawlHelper.TrySubString(o, "openUrl('", "'", ref postUrl))
+                                        string onclick = d.GetAttributeString("onclick", string.Empty);
+                                        if (CrawlHelper.TrySubString(onclick, "openUrl('", "'", ref postUrl))
                                         {
                                             postUrl = GetContextUrl(loginUrl, postUrl);
                                             houseId = HouseHelper.Instance.GetUrlParamByName(postUrl, "proid");
@@ -1797,7 +1797,7 @@ namespace HouseClient
 
                         Hashtable imgInfo = jsonTable["image"] as Hashtable;
 
-                        TextField tf1 = housePage.GetFieldByName("defaultImgID");
+                        TextField defaultImgField = housePage.GetFieldByName("defaultImgID");
 
                         int iCount = 0;
                         // The count for an image type starts at 1 the first time that type is
@@ -1838,7 +1838,7 @@ namespace HouseClient
                         housePage.AddField(pxVal);
                         // The first successfully uploaded image becomes the default, because later
                         // images find defaultImgID already set.
-                        if (tf1 == null || string.IsNullOrEmpty(tf1.FieldValue))
+                        if (defaultImgField == null || string.IsNullOrEmpty(defaultImgField.FieldValue))
                         {
                             housePage.SetValue("defaultImgID", imgInfo["id"].ToString());
                         }
@@ -2019,10 +2019,10 @@ namespace HouseClient
                                 // is selected.
                                 addCommunityPage.SetSelectByText(tfArea.Ele, CurrentHouseData.Wymc, options.Count - 1);
                                 string areaId = tfArea.FieldValue;
-                                string areaUrl = base.PostHelper.DownloadString("http://my.anjuke.com/user/brokeraddcommumity/?operate=arealist&tmp=" + _ran.Next().ToString() + "&BlockId=" + areaId);
-                                if (!string.IsNullOrEmpty(areaUrl))
+                                string areaListHtml = base.PostHelper.DownloadString("http://my.anjuke.com/user/brokeraddcommumity/?operate=arealist&tmp=" + _ran.Next().ToString() + "&BlockId=" + areaId);
+                                if (!string.IsNullOrEmpty(areaListHtml))
                                 {
-                                    HtmlDocument areaDoc = HtmlDocument.Create(areaUrl);
+                                    HtmlDocument areaDoc = HtmlDocument.Create(areaListHtml);
                                     HtmlElement areaEle = areaDoc.GetElementById("AreaCode");
                                     if (areaEle != null)
                                     {
@@ -2099,7 +2099,7 @@ namespace HouseClient
                     Uri uri = new Uri(url, true);
                     base.PostHelper.DownloadString(uri, base.CurUrl, null, ref configBody, ref arg);
                     Hashtable jsonTable = JSON.JsonDecode(configBody) as Hashtable;
-                    bool flag = false;
+                    bool filled = false;
                     if (jsonTable != null && jsonTable.ContainsKey("suggestions"))
                     {
                         ArrayList arrCommIds = jsonTable["commids"] as ArrayList;
@@ -2109,7 +2109,7 @@ namespace HouseClient
                         string name = null;
                         if (arrNames.Count > 0)
                         {
-                            flag = true;
+                            filled = true;
                             int index = 0;
                             int inputIndex = 0;
                             foreach (var i in arrNames)
@@ -2117,17 +2117,17 @@ namespace HouseClient
                                 // Each suggestion is the name followed by markup, so the text
                                 // before the first '<' is the name. A suggestion without '<' makes
                                 // IndexOf return -1, and Substring throws.
-                                string temp = i.ToString().Substring(0, i.ToString().IndexOf('<'));
+                                string suggestion = i.ToString().Substring(0, i.ToString().IndexOf('<'));
                                 if (string.IsNullOrEmpty(name))
                                 {
                                     // The first suggestion is the default. It is replaced only by
                                     // an exact name match, and index stays 0 unless that match is
                                     // found.
-                                    name = temp;
+                                    name = suggestion;
                                 }
-                                if (CurrentHouseData.AreaName == temp)
+                                if (CurrentHouseData.AreaName == suggestion)
                                 {
-                                    name = temp;
+                                    name = suggestion;
                                     index = inputIndex;
                                     break;
                                 }
@@ -2158,7 +2158,7 @@ namespace HouseClient
                     // When the autocomplete returns nothing, the name is sent as typed with an
                     // empty commid. District and block are chosen from the dropdowns, so the
                     // publish still proceeds.
-                    if (!flag)
+                    if (!filled)
                     {
                         string area_id = this.GetDropdownList("selectBox_ul_areaid", CurrentHouseData.Wymc, 1);
                         housePage.SetValue("commname", CurrentHouseData.AreaName);
@@ -2180,9 +2180,9 @@ namespace HouseClient
                         housePage.SetValue("blockid", block_id);
                         housePage.SetValue("address", CurrentHouseData.Address);
 
-                        flag = true;
+                        filled = true;
                     }
-                    if (flag)
+                    if (filled)
                     {
                         WriteRentForm();
                     }
@@ -2210,19 +2210,19 @@ namespace HouseClient
 
                 for (int i = 0; i < count; i++)
                 {
-                    string str = @"http://my.anjuke.com/ajax/privatetag/W0QQactZaddQQrdZ" + _ran.Next().ToString() + @"QQtagnameZ" +
+                    string tagUrl = @"http://my.anjuke.com/ajax/privatetag/W0QQactZaddQQrdZ" + _ran.Next().ToString() + @"QQtagnameZ" +
                         HttpUtility.UrlEncode(arr[i]) + @"QQtagtypeZ2QQcommidZ" + strCommunityId;
 
                     Dictionary<string, string> heads = new Dictionary<string, string>();
                     heads["x-requested-with"] = "XMLHttpRequest";
 
                     string arg = null;
-                    string adbody = null;
-                    base.PostHelper.DownloadString(str, base.CurUrl, heads, ref adbody, ref arg);
-                    if (!string.IsNullOrEmpty(adbody))
+                    string tagBody = null;
+                    base.PostHelper.DownloadString(tagUrl, base.CurUrl, heads, ref tagBody, ref arg);
+                    if (!string.IsNullOrEmpty(tagBody))
                     {
                         string tagid = null;
-                        if (CrawlHelper.TrySubString(adbody, "TagId\":\"", "\"", ref tagid))
+                        if (CrawlHelper.TrySubString(tagBody, "TagId\":\"", "\"", ref tagid))
                         {
                             if (commTags.Length > 0)
                                 commTags += "," + tagid;
@@ -2250,19 +2250,19 @@ namespace HouseClient
 
                 for (int i = 0; i < count; i++)
                 {
-                    string str = @"http://my.anjuke.com/ajax/privatetag/W0QQactZaddQQrdZ" + _ran.Next().ToString() + @"QQtagnameZ" +
+                    string tagUrl = @"http://my.anjuke.com/ajax/privatetag/W0QQactZaddQQrdZ" + _ran.Next().ToString() + @"QQtagnameZ" +
                         HttpUtility.UrlEncode(arr[i]) + @"QQtagtypeZ1QQcommidZ" + strCommunityId;
 
                     Dictionary<string, string> heads = new Dictionary<string, string>();
                     heads["x-requested-with"] = "XMLHttpRequest";
 
                     string arg = null;
-                    string adbody = null;
-                    base.PostHelper.DownloadString(str, base.CurUrl, heads, ref adbody, ref arg);
-                    if (!string.IsNullOrEmpty(adbody))
+                    string tagBody = null;
+                    base.PostHelper.DownloadString(tagUrl, base.CurUrl, heads, ref tagBody, ref arg);
+                    if (!string.IsNullOrEmpty(tagBody))
                     {
                         string tagid = null;
-                        if (CrawlHelper.TrySubString(adbody, "TagId\":\"", "\"", ref tagid))
+                        if (CrawlHelper.TrySubString(tagBody, "TagId\":\"", "\"", ref tagid))
                         {
                             if (proTags.Length > 0)
                                 proTags += "," + tagid;
@@ -2430,15 +2430,15 @@ namespace HouseClient
                     }
                     else if (body.Contains("房屋情况："))
                     {
-                        List<HtmlElement> lstInputs = dd.GetElementsByTagName("select");
+                        List<HtmlElement> lstSelects = dd.GetElementsByTagName("select");
 
                         string strType = CurrentHouseData.SubTypeName;
 
                         // Fallback indexes are 2, 2 and 9 for type, fitment and orientation, used
                         // when the text is not found.
-                        housePage.SetSelectByText(lstInputs[0], strType, 2);
-                        housePage.SetSelectByText(lstInputs[1], CurrentHouseData.ShortFitmentType, 2);
-                        housePage.SetSelectByText(lstInputs[2], CurrentHouseData.HouseOri, 9);
+                        housePage.SetSelectByText(lstSelects[0], strType, 2);
+                        housePage.SetSelectByText(lstSelects[1], CurrentHouseData.ShortFitmentType, 2);
+                        housePage.SetSelectByText(lstSelects[2], CurrentHouseData.HouseOri, 9);
                     }
                     else if (body.Contains("装修情况："))
                     {
@@ -2604,20 +2604,20 @@ namespace HouseClient
                     }
                     else if (body.Contains("房屋情况："))
                     {
-                        string p = this.GetDropdownList("selectBox_ul_protype", CurrentHouseData.SubTypeName, 3);
-                        string f = this.GetDropdownList("selectBox_ul_fitment", CurrentHouseData.ShortFitmentType, 2);
-                        string t = this.GetDropdownList("selectBox_ul_toward", CurrentHouseData.HouseOri, 2);
-                        housePage.SetValue("protype", p);
-                        housePage.SetValue("fitment", f);
-                        housePage.SetValue("toward", t);
+                        string protype = this.GetDropdownList("selectBox_ul_protype", CurrentHouseData.SubTypeName, 3);
+                        string fitment = this.GetDropdownList("selectBox_ul_fitment", CurrentHouseData.ShortFitmentType, 2);
+                        string toward = this.GetDropdownList("selectBox_ul_toward", CurrentHouseData.HouseOri, 2);
+                        housePage.SetValue("protype", protype);
+                        housePage.SetValue("fitment", fitment);
+                        housePage.SetValue("toward", toward);
 
                     }
                     else if (body.Contains("出租间："))
                     {
                         string sharetype = this.GetDropdownList("selectBox_ul_sharetype", "单间", 0);
-                        string fc = this.GetDropdownList("selectBox_ul_hezutoward", CurrentHouseData.RentData.Orientation, 2);
+                        string hezutoward = this.GetDropdownList("selectBox_ul_hezutoward", CurrentHouseData.RentData.Orientation, 2);
                         housePage.SetValue("sharetype", sharetype);
-                        housePage.SetValue("hezutoward", fc);
+                        housePage.SetValue("hezutoward", hezutoward);
                     }
                     else if (body.Contains("面积："))
                     {
@@ -2650,12 +2650,12 @@ namespace HouseClient
         private string GetElementValue(HtmlElement ele)
         {
             string strId = null;
-            string body = ele.Id;
-            int li = body.LastIndexOf('_');
-            if (li > -1)
+            string id = ele.Id;
+            int index = id.LastIndexOf('_');
+            if (index > -1)
             {
-                li++;
-                strId = body.Substring(li);
+                index++;
+                strId = id.Substring(index);
             }
             return strId;
         }
@@ -2667,37 +2667,37 @@ namespace HouseClient
         /// </summary>
         private string GetDropdownList(string id, string text, int defIndex = -1)
         {
-            string rt = null;
+            string value = null;
 
-            HtmlElement doc = null;
+            HtmlElement list = null;
             // rentDoc is searched before houseDoc and curDoc, so dropdowns loaded by AJAX shadow
             // those on the page. PostHouseData clears rentDoc for every listing.
             if (this.rentDoc != null)
             {
-                doc = this.rentDoc.GetElementById(id);
+                list = this.rentDoc.GetElementById(id);
             }
-            if (doc == null)
+            if (list == null)
             {
-                doc = this.houseDoc != null ? this.houseDoc.GetElementById(id) : null;
+                list = this.houseDoc != null ? this.houseDoc.GetElementById(id) : null;
             }
-            if (doc == null)
+            if (list == null)
             {
-                doc = this.curDoc.GetElementById(id);
+                list = this.curDoc.GetElementById(id);
             }
 
-            List<HtmlElement> lis = doc.GetElementsByTagName("li");
+            List<HtmlElement> lis = list.GetElementsByTagName("li");
 
-            bool flag = false;
+            bool found = false;
             foreach (HtmlElement li in lis)
             {
                 if (CrawlHelper.EqualsString(text, li.Text))
                 {
-                    flag = true;
-                    rt = this.GetElementValue(li);
+                    found = true;
+                    value = this.GetElementValue(li);
                     break;
                 }
             }
-            if (!flag)
+            if (!found)
             {
                 // Scanning from the last item means that, when several short labels are contained
                 // in the text, the later one wins.
@@ -2706,18 +2706,18 @@ namespace HouseClient
                     HtmlElement li = lis[i];
                     if (CrawlHelper.ContainsString(text, li.Text))
                     {
-                        rt = this.GetElementValue(li);
-                        flag = true;
+                        value = this.GetElementValue(li);
+                        found = true;
                         break;
                     }
                 }
             }
-            if (!flag && defIndex > -1)
+            if (!found && defIndex > -1)
             {
                 HtmlElement li = defIndex < lis.Count ? lis[defIndex] : lis[0];
-                rt = this.GetElementValue(li);
+                value = this.GetElementValue(li);
             }
-            return rt;
+            return value;
         }
 
         protected override void DeleteHouseData()

@@ -547,12 +547,12 @@ namespace HouseClient
                             else if (!html.StartsWith("<script"))//有可能重复了
                             {
                                 curPage= HousePostWebPage.Create(html);
-                                var fir = CurrentHouseData.AllImages;
-                                if (fir.Count > 8)
+                                var images = CurrentHouseData.AllImages;
+                                if (images.Count > 8)
                                 {
-                                    fir = fir.GetRange(0, 8);
+                                    images = images.GetRange(0, 8);
                                 }
-                                _imageList = HouseHelper.Instance.ListToQueue(fir);
+                                _imageList = HouseHelper.Instance.ListToQueue(images);
                                 UploadFile();
                             }
                             else
@@ -782,19 +782,19 @@ namespace HouseClient
                 var jsonHt=JSON.JsonDecode(s) as Hashtable;
                 if (jsonHt != null)
                 {
-                    TextField fie = curPage.GetFieldByName("logo");
-                    if (fie == null || string.IsNullOrEmpty(fie.FieldValue))
+                    TextField field = curPage.GetFieldByName("logo");
+                    if (field == null || string.IsNullOrEmpty(field.FieldValue))
                     {
                         curPage.SetValue("logo", jsonHt["id"].ToString()+"."+jsonHt["ext"].ToString());
                     }
-                    fie = curPage.GetFieldByName("dataImage");
-                    if (fie == null || string.IsNullOrEmpty(fie.FieldValue))
+                    field = curPage.GetFieldByName("dataImage");
+                    if (field == null || string.IsNullOrEmpty(field.FieldValue))
                     {
                         curPage.SetValue("dataImage", jsonHt["id"].ToString() + ",");
                     }
                     else
                     {
-                        fie.FieldValue = fie.FieldValue + jsonHt["id"].ToString()+",";
+                        field.FieldValue = field.FieldValue + jsonHt["id"].ToString()+",";
                     }
 
                     var fie1 = new TextField(imagePostName, jsonHt["id"].ToString() + "." + jsonHt["ext"].ToString());
@@ -831,28 +831,28 @@ namespace HouseClient
             this.houseId = null;
             string url = "http://vip.esf.focus.cn/ajax/get_suggest_house.php";
 
-            HousePostWebPage acurpage = new HousePostWebPage();
+            HousePostWebPage queryPage = new HousePostWebPage();
             
-            acurpage.SetValue("q_word", this.areaName);
+            queryPage.SetValue("q_word", this.areaName);
             
             string html = null;
             Dictionary<string, string> headers = new Dictionary<string, string>();
             headers["x-requested-with"] = "XMLHttpRequest";
-            var codeType = base.PostHelper.HtmEncoding;
+            var savedEncoding = base.PostHelper.HtmEncoding;
             if (isEncode)
             {
                 base.PostHelper.HtmEncoding = Encoding.UTF8;
             }
-            base.PostHelper.PostForm(url, postSellUrl, acurpage, headers, out html);
+            base.PostHelper.PostForm(url, postSellUrl, queryPage, headers, out html);
             if (isEncode)
             {
-                base.PostHelper.HtmEncoding = codeType;
+                base.PostHelper.HtmEncoding = savedEncoding;
             }
             if (!string.IsNullOrEmpty(html) && html.Length > 2)
             {
                 var ret = base.JSON.JsonDecode(html);
-                string key1 = "house_name";
-                string key2 = "house_id" ;
+                string nameKey = "house_name";
+                string idKey = "house_id" ;
 
 
                 string houseName = null;
@@ -865,13 +865,13 @@ namespace HouseClient
                     {
                         //返回的值是key/value
                         var ht = (Hashtable)item;
-                        var vss = ht[key1] != null ? ht[key1].ToString().ToLower() : null;
-                        if (vss!=null&&(vss == areaName || (vss.EndsWith(StringResource.AreaName) && vss.Substring(0, vss.Length - 2) == areaName)))
+                        var itemName = ht[nameKey] != null ? ht[nameKey].ToString().ToLower() : null;
+                        if (itemName!=null&&(itemName == areaName || (itemName.EndsWith(StringResource.AreaName) && itemName.Substring(0, itemName.Length - 2) == areaName)))
                         {
-                            this.houseId = ht[key2].ToString();
+                            this.houseId = ht[idKey].ToString();
 
 
-                            houseName = ht[key1].ToString();
+                            houseName = ht[nameKey].ToString();
                             hotId = ht["hot_area_id"].ToString();
                             districtId = ht["district_id"].ToString();
                             break;
@@ -884,11 +884,11 @@ namespace HouseClient
                         {
                             //返回的值是key/value
                             var ht = (Hashtable)item;
-                            if (ht[key1].ToString().IndexOf(areaName, StringComparison.InvariantCultureIgnoreCase) > -1 || areaName.IndexOf(ht[key1].ToString(), StringComparison.InvariantCultureIgnoreCase) > -1)
+                            if (ht[nameKey].ToString().IndexOf(areaName, StringComparison.InvariantCultureIgnoreCase) > -1 || areaName.IndexOf(ht[nameKey].ToString(), StringComparison.InvariantCultureIgnoreCase) > -1)
                             {
-                                this.houseId = ht[key2].ToString();
+                                this.houseId = ht[idKey].ToString();
 
-                                houseName = ht[key1].ToString();
+                                houseName = ht[nameKey].ToString();
                                 hotId = ht["hot_area_id"].ToString();
                                 districtId = ht["district_id"].ToString();
                                 break;
@@ -912,19 +912,19 @@ namespace HouseClient
                 else
                 {
                     url = "http://vip.esf.focus.cn/ajax/ajax_check_housename.php";
-                    acurpage = new HousePostWebPage();
-                    acurpage.SetValue("name", "house_name");
-                    acurpage.SetValue("param", CurrentHouseData.AreaName);
+                    queryPage = new HousePostWebPage();
+                    queryPage.SetValue("name", "house_name");
+                    queryPage.SetValue("param", CurrentHouseData.AreaName);
 
-                    codeType = base.PostHelper.HtmEncoding;
+                    savedEncoding = base.PostHelper.HtmEncoding;
                     if (isEncode)
                     {
                         base.PostHelper.HtmEncoding = Encoding.UTF8;
                     }
-                    base.PostHelper.PostForm(url, postSellUrl, acurpage, headers, out html);
+                    base.PostHelper.PostForm(url, postSellUrl, queryPage, headers, out html);
                     if (isEncode)
                     {
-                        base.PostHelper.HtmEncoding = codeType;
+                        base.PostHelper.HtmEncoding = savedEncoding;
                     }
                     if (html != null && html.Contains("y_"))//成功
                     {

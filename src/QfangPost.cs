@@ -940,22 +940,22 @@ namespace HouseClient
 
                         if (!string.IsNullOrEmpty(refId))
                         {
-                            string ul = GetContextUrl(this.CurUrl, "/broker/roomcomment/uploadPicture/" + refId);
-                            body = this.PostHelper.DownloadString(ul, this.CurUrl);
+                            string url = GetContextUrl(this.CurUrl, "/broker/roomcomment/uploadPicture/" + refId);
+                            body = this.PostHelper.DownloadString(url, this.CurUrl);
 
                             // A new, empty page is started, so the picture save posts only picture
                             // fields and status, not the listing form.
                             this.curPage = new HousePostWebPage();
                             List<HouseImage> imageList = this.CurrentHouseData.AllImages;
 
-                            // paramName is declared outside the loop, so an image type not covered
+                            // uploadPath is declared outside the loop, so an image type not covered
                             // by the switch reuses the upload path of the previous image.
-                            string paramName = null;
+                            string uploadPath = null;
 
                             Dictionary<string, int> dicPicType = new Dictionary<string, int>();
                             foreach (var image in imageList)
                             {                                                                
-                                string paramName2 = string.Empty;
+                                string pictureField = string.Empty;
                                 string typeString = string.Empty;                                
                                 switch (image.ImageType)
                                 {                                    
@@ -963,28 +963,28 @@ namespace HouseClient
                                     // GetAreaInfo, while indoor uploads leave gardenId and id
                                     // empty.
                                     case HouseImageEnum.Indoor:
-                                        paramName = "/broker/fileupload/room?folder=/broker/roomcomment/upload&type=1&isSave=false&gardenId=&fileext=*.jpg;*.gif;&id=";
-                                        paramName2 = "indoorPictures";
+                                        uploadPath = "/broker/fileupload/room?folder=/broker/roomcomment/upload&type=1&isSave=false&gardenId=&fileext=*.jpg;*.gif;&id=";
+                                        pictureField = "indoorPictures";
                                         typeString = "LIVINGROOM";
                                         break;
                                     case HouseImageEnum.LayOut:
-                                        paramName = "/broker/fileupload/layout?folder=/broker/roomcomment/upload&type=1&isSave=false&gardenId=" + mAreaId + "&fileext=*.jpg;*.gif;&id=" + mAreaId;
-                                        paramName2 = "layoutPictures";
+                                        uploadPath = "/broker/fileupload/layout?folder=/broker/roomcomment/upload&type=1&isSave=false&gardenId=" + mAreaId + "&fileext=*.jpg;*.gif;&id=" + mAreaId;
+                                        pictureField = "layoutPictures";
                                         typeString = "LAYOUT";
                                         break;
                                     case HouseImageEnum.AreaImage:
-                                        paramName = "/broker/fileupload/garden?folder=/broker/roomcomment/upload&type=1&isSave=false&gardenId=" + mAreaId + "&fileext=*.jpg;*.gif;&id=" + mAreaId;
-                                        paramName2 = "gardenPictures";
+                                        uploadPath = "/broker/fileupload/garden?folder=/broker/roomcomment/upload&type=1&isSave=false&gardenId=" + mAreaId + "&fileext=*.jpg;*.gif;&id=" + mAreaId;
+                                        pictureField = "gardenPictures";
                                         typeString = "GARDEN";
                                         break;
                                 }
-                                ul = GetContextUrl(base.CurUrl, paramName);
+                                url = GetContextUrl(base.CurUrl, uploadPath);
                                 Dictionary<string, string> paramValueList = new Dictionary<string,string>();
                                 paramValueList.Add("Filename" ,Path.GetFileName(image.LocalImage));
                                 paramValueList.Add("Upload","Submit Query" );
                                 string respBody = base.UploadImage(image, paramValueList,
                                         null,
-                                        ul, this.CurUrl, "Filedata", "application/octet-stream");
+                                        url, this.CurUrl, "Filedata", "application/octet-stream");
                                 // A failed or unparsed upload is skipped, and the remaining
                                 // pictures still go up.
                                 if (!string.IsNullOrEmpty(respBody))
@@ -996,25 +996,25 @@ namespace HouseClient
                                         // indoor picture is 0, the second 1, and the first layout
                                         // picture is 0 again.
                                         int picIndex = 0;
-                                        if (dicPicType.TryGetValue(paramName2, out picIndex))
+                                        if (dicPicType.TryGetValue(pictureField, out picIndex))
                                         {
                                             picIndex = picIndex + 1;
                                         }
-                                        dicPicType[paramName2] = picIndex;
-                                        TextField fieldNode = curPage.GetFieldByName(paramName2);
+                                        dicPicType[pictureField] = picIndex;
+                                        TextField fieldNode = curPage.GetFieldByName(pictureField);
                                         // Each uploaded picture is encoded as
                                         // url&TYPE&0&index&PRIVATE. Pictures of one category are
                                         // joined with "|||" in a single field, so three indoor
                                         // pictures give
                                         // a&LIVINGROOM&0&0&PRIVATE|||b&LIVINGROOM&0&1&PRIVATE|||c&LIVINGROOM&0&2&PRIVATE.
-                                        string aa = respValue + "&" + typeString + "&" + 0 + "&" + picIndex + "&PRIVATE";
+                                        string pictureValue = respValue + "&" + typeString + "&" + 0 + "&" + picIndex + "&PRIVATE";
                                         if (fieldNode == null || string.IsNullOrEmpty(fieldNode.FieldValue))
                                         {
-                                            curPage.SetValue(paramName2, aa);
+                                            curPage.SetValue(pictureField, pictureValue);
                                         }
                                         else
                                         {
-                                            fieldNode.FieldValue = fieldNode.FieldValue + "|||" + aa;
+                                            fieldNode.FieldValue = fieldNode.FieldValue + "|||" + pictureValue;
                                         }
                                     }
                                 }
