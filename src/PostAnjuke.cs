@@ -839,7 +839,7 @@ namespace HouseClient
                     if (isOffice)
                     {
                         // 按所在楼层占总楼层的比例选择高、中、低区
-                        float ratio = (float)CurrentHouseData.HouseFloor.ProFloor / (float)CurrentHouseData.HouseFloor.FloorNum;
+                        float ratio = (float)CurrentHouseData.HouseFloor.ProFloor / CurrentHouseData.HouseFloor.FloorNum;
                         string zone = null;
                         if (ratio >= 0.66)
                         {
@@ -2381,7 +2381,6 @@ namespace HouseClient
                     }
                     else if (body.Contains("房型："))
                     {
-                        List<HtmlElement> lstInputs = dd.GetElementsByTagName("input");
                         housePage.SetValue("txtRoomNum", CurrentHouseData.HouseType.RoomCount.ToString());
                         housePage.SetValue("txtHallNum", CurrentHouseData.HouseType.OfficeCount.ToString());
                         housePage.SetValue("txtToiletNum", CurrentHouseData.HouseType.ToiletCount.ToString());
@@ -2462,7 +2461,6 @@ namespace HouseClient
                     }
                     else if (body.Contains("产证满五："))
                     {
-                        List<HtmlElement> lstInputs = dd.GetElementsByTagName("input");
                         // The existing field is removed first so that only one value is posted for
                         // the flag.
                         housePage.Remove("isFullFive");
@@ -2470,7 +2468,6 @@ namespace HouseClient
                     }
                     else if (body.Contains("唯一住房："))
                     {
-                        List<HtmlElement> lstInputs = dd.GetElementsByTagName("input");
                         housePage.Remove("isOnly");
                         housePage.SetValue("isOnly", "0");
                     }

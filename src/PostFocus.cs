@@ -244,7 +244,7 @@ namespace HouseClient
                         html = base.PostHelper.DownloadString(tempUrl, loginUrl);
                         if (!string.IsNullOrEmpty(html))
                         {
-                            var doc = Openlab.Utils.Html.HtmlDocument.Create(html);
+                            var doc = HtmlDocument.Create(html);
                             foreach (HtmlElement a in doc.GetElementsByTagName("a"))
                             {
                                 string text = a.Text;
@@ -344,14 +344,12 @@ namespace HouseClient
                         }
                         else if (text.Contains("房源标题："))
                         {
-                            var inputs = div.GetElementsByTagName("input");
                             curPage.SetValue("title", HouseHelper.SubString(CrawlHelper.Filter1(CurrentHouseData.Title) , 30));
                         }
                         else if (text.Contains("产权性质："))
                         {
-                            foreach (var span in div.GetElementsByTagName("span"))
+                            foreach (var item in div.GetElementsByTagName("span"))
                             {
-                                var item = span;
                                 if (CrawlHelper.ContainsString(item.CssClass, "item-drop"))
                                 {
                                     if (item.HTML.Contains("个人产权"))
@@ -375,9 +373,8 @@ namespace HouseClient
                             }
                             else
                             {
-                                foreach (var span in div.GetElementsByTagName("span"))
+                                foreach (var item in div.GetElementsByTagName("span"))
                                 {
-                                    var item = span;
                                     if (CrawlHelper.ContainsString(item.CssClass, "item-drop"))
                                     {
                                         if (item.HTML.Contains("普通住宅"))
@@ -415,9 +412,8 @@ namespace HouseClient
                             else
                             {
                                 HouseType ht = this.CurrentHouseData.HouseType;
-                                foreach (var span in div.GetElementsByTagName("span"))
+                                foreach (var item in div.GetElementsByTagName("span"))
                                 {
-                                    var item = span;
                                     if (CrawlHelper.ContainsString(item.CssClass, "item-drop"))
                                     {
                                         if (item.HTML.Contains("居室"))
@@ -456,9 +452,8 @@ namespace HouseClient
                             }
                             else
                             {
-                                foreach (var span in div.GetElementsByTagName("span"))
+                                foreach (var item in div.GetElementsByTagName("span"))
                                 {
-                                    var item = span;
                                     if (CrawlHelper.ContainsString(item.CssClass, "item-drop"))
                                     {
                                         if (item.HTML.Contains("元/月"))
@@ -562,8 +557,7 @@ namespace HouseClient
                         }
                         else
                         {
-                            string failureMessage = null;
-                            failureMessage = HouseHelper.Instance.GetUrlParamByName(base.PostHelper.Url, "failureMessage");
+                            string failureMessage = HouseHelper.Instance.GetUrlParamByName(base.PostHelper.Url, "failureMessage");
                             if (string.IsNullOrEmpty(failureMessage))
                             {
                                 failureMessage = "2:不是很给力，房源重复~~~";
@@ -611,9 +605,8 @@ namespace HouseClient
         {
             var lst = div.GetElementsByTagName("a");
             string src = null;
-            foreach (var span in lst)
+            foreach (var item in lst)
             {
-                var item = span;
                 if (item.Text == text)
                 {
                     src = item.GetAttributeString("src", string.Empty);
@@ -622,9 +615,8 @@ namespace HouseClient
             }
             if (string.IsNullOrEmpty(src))
             {
-                foreach (var span in lst)
+                foreach (var item in lst)
                 {
-                    var item = span;
                     if (CrawlHelper.ContainsString(item.Text, text))
                     {
                         src = item.GetAttributeString("src", string.Empty);
@@ -749,19 +741,17 @@ namespace HouseClient
                 imageType="waiguan";
             }
 
-            string reUrl=this.CurUrl;
             string brokerNo = this.curPage.GetFieldByName("brokerNo").FieldValue;
             string url = "http://v2.imgup.focus.cn/upload_demo.php";
             var ht = new Dictionary<string, string>();
             ht["Filename"] = Path.GetFileName(img.LocalImage);
-            ht["product"] =CurrentHouseData.DataType==HouseDataType.Sale?"esf":"esf"; 
+            ht["product"] = "esf";
             ht["p_login_name"] = base.CurrentSiteUser.UserName;
             ht["watertype"] = "1";
             ht["city"] = this.CityId;
             ht["Upload"] = "Submit Query";
             ht["ct"] = "text/html";
             ht["brokerNo"] = brokerNo;
-            ht["Upload"] = "Submit Query";
             var headers = new Dictionary<string, string>();
 
             string ret = this.UploadImage(img, ht, headers, url, postSellUrl, "Filedata", "application/octet-stream");
@@ -797,12 +787,9 @@ namespace HouseClient
                         field.FieldValue = field.FieldValue + jsonHt["id"].ToString()+",";
                     }
 
-                    var fie1 = new TextField(imagePostName, jsonHt["id"].ToString() + "." + jsonHt["ext"].ToString());
-                    curPage.AddField(fie1);
-                    var fie2=new TextField(imageType+"[img_url][]", jsonHt["upload_url"].ToString());
-                    curPage.AddField(fie2);
-                    var fie3 = new TextField(imageType + "[img_desc][]", img.Title);
-                    curPage.AddField(fie3);
+                    curPage.AddField(new TextField(imagePostName, jsonHt["id"].ToString() + "." + jsonHt["ext"].ToString()));
+                    curPage.AddField(new TextField(imageType+"[img_url][]", jsonHt["upload_url"].ToString()));
+                    curPage.AddField(new TextField(imageType + "[img_desc][]", img.Title));
                 }
                 else
                 {

@@ -749,7 +749,7 @@ namespace HouseClient
                     }
 
                     curPage = HousePostWebPage.Create(body);
-                    if ((object)curPage.GetFieldByName("area") == null)
+                    if (curPage.GetFieldByName("area") == null)
                     {
                         // When the page has no field named "area", its own form tags are renamed
                         // so they no longer parse as forms, and the whole body is wrapped in one
